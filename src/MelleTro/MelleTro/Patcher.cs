@@ -61,6 +61,7 @@ namespace MelleTro
                 void Report(long fileDone) => progress.Report(new PatchProgress(PatchPhase.Downloading, i + 1, outdated.Count, i,
                     fileStart + fileDone, totalBytes, (fileStart + fileDone) / Math.Max(clock.Elapsed.TotalSeconds, 0.001),
                     fileDone, file.Size, file.Path));
+                Report(0);
                 try
                 {
                     var path = LocalPath(gameDir, file);
@@ -75,7 +76,6 @@ namespace MelleTro
                     result.Failed++;
                 }
                 doneBytes = fileStart + file.Size;
-                Report(file.Size);
             }
             return result;
         }
