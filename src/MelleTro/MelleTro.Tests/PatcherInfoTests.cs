@@ -53,7 +53,7 @@ namespace MelleTro.Tests
         {
             using var server = new StandIn();
 
-            await Assert.ThrowsAnyAsync<Exception>(PatcherInfo.LoadAsync);
+            Assert.Equal(404, (await Assert.ThrowsAsync<HttpStatusException>(PatcherInfo.LoadAsync)).StatusCode);
         }
 
         [Fact]

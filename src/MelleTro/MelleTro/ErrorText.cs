@@ -11,8 +11,10 @@ namespace MelleTro
             var parts = new List<string>();
             for (var cause = ex; cause != null; cause = cause.InnerException)
             {
-                if (!parts.Contains(cause.Message))
-                    parts.Add(cause.Message.ReplaceLineEndings(" ").Trim());
+                var message = cause.Message.ReplaceLineEndings(" ").Trim();
+                // Vnější výjimka často jen opakuje zprávu své příčiny.
+                if (!parts.Contains(message))
+                    parts.Add(message);
             }
             return string.Join(" → ", parts);
         }

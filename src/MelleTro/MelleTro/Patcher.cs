@@ -26,10 +26,10 @@ namespace MelleTro
         public static PatchResult Run(string gameDir, IProgress<string> log, IProgress<PatchProgress> progress)
         {
             var result = new PatchResult();
-            List<PatchFile> files;
+            List<PatchFile> files = null;
             try
             {
-                files = WithRetries(() => ReadPatchlist(), log, PatchlistName);
+                WithRetries(() => files = ReadPatchlist(), log, PatchlistName);
             }
             catch (Exception ex)
             {
@@ -103,7 +103,7 @@ namespace MelleTro
         }
 
         /// <summary>Stáhne soubor do dočasného souboru vedle cílového, ověří ho a teprve pak ho přesune na místo.</summary>
-        private static bool Download(PatchFile file, string path, Action<long> report)
+        private static void Download(PatchFile file, string path, Action<long> report)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             var tempPath = path + TempSuffix;
@@ -131,7 +131,6 @@ namespace MelleTro
                 if (!IsUpToDate(tempPath, file))
                     throw new InvalidDataException($"Stažený soubor {file.Path} nemá velikost nebo kontrolní součet ze seznamu.");
                 File.Move(tempPath, path, overwrite: true);
-                return true;
             }
             finally
             {
@@ -152,13 +151,14 @@ namespace MelleTro
         }
 
         /// <summary>Přechodné chyby se zkusí znovu; trvalé chyby HTTP (viz <see cref="HttpStatusException.IsPermanent"/>) ne.</summary>
-        private static T WithRetries<T>(Func<T> action, IProgress<string> log, string what)
+        private static void WithRetries(Action action, IProgress<string> log, string what)
         {
             for (int attempt = 1; ; attempt++)
             {
                 try
                 {
-                    return action();
+                    action();
+                    return;
                 }
                 catch (Exception ex) when (attempt < Attempts && ex is not HttpStatusException { IsPermanent: true })
                 {
