@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 
 namespace MelleTro
 {
@@ -14,5 +15,8 @@ namespace MelleTro
         /// <summary>Adresa patch serveru, vždy s lomítkem na konci, aby se k ní daly připojit relativní cesty.</summary>
         public static Uri ServerUrl =>
             new Uri((Environment.GetEnvironmentVariable(ServerVariable) ?? DefaultServer).TrimEnd('/') + "/");
+
+        /// <summary>Jeden klient pro všechny dotazy na patch server.</summary>
+        public static readonly HttpClient Http = new HttpClient();
     }
 }

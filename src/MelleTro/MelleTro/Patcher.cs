@@ -18,7 +18,6 @@ namespace MelleTro
         private const int Attempts = 3;
         private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(2);
         private static readonly TimeSpan ProgressInterval = TimeSpan.FromMilliseconds(100);
-        private static readonly HttpClient Http = new HttpClient();
 
         /// <summary>Jeden soubor ze seznamu: cesta s lomítky, velikost a SHA-256.</summary>
         private sealed record PatchFile(string Path, long Size, string Hash);
@@ -141,7 +140,7 @@ namespace MelleTro
         private static HttpResponseMessage Get(string relativeUrl)
         {
             var uri = new Uri(Config.ServerUrl, relativeUrl);
-            var response = Http.Send(new HttpRequestMessage(HttpMethod.Get, uri), HttpCompletionOption.ResponseHeadersRead);
+            var response = Config.Http.Send(new HttpRequestMessage(HttpMethod.Get, uri), HttpCompletionOption.ResponseHeadersRead);
             if (!response.IsSuccessStatusCode)
             {
                 response.Dispose();

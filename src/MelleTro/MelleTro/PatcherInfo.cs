@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -32,7 +31,6 @@ namespace MelleTro
     /// <summary>Informace, které patch server zveřejňuje pro patcher: stav serveru a plánované eventy.</summary>
     internal sealed class PatcherInfo
     {
-        private static readonly HttpClient Http = new HttpClient();
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web)
         {
             Converters = { new JsonStringEnumConverter() }
@@ -56,7 +54,7 @@ namespace MelleTro
         public static async Task<PatcherInfo> LoadAsync()
         {
             var uri = new Uri(Config.ServerUrl, "info.json");
-            using var response = await Http.GetAsync(uri);
+            using var response = await Config.Http.GetAsync(uri);
             if (!response.IsSuccessStatusCode)
                 throw new HttpStatusException((int)response.StatusCode, response.ReasonPhrase, uri);
             return await response.Content.ReadFromJsonAsync<PatcherInfo>(JsonOptions);

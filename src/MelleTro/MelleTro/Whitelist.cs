@@ -1,12 +1,10 @@
 using System;
-using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace MelleTro
 {
     internal static class Whitelist
     {
-        private static readonly HttpClient Http = new HttpClient();
 
         /// <summary>Zapíše hráče (jeho adresu, kterou vidí server) na whitelist serveru.
         /// Na výsledek nikdo nečeká, proto chyby nikam nepropouští.</summary>
@@ -14,7 +12,7 @@ namespace MelleTro
         {
             try
             {
-                using var response = await Http.PostAsync(new Uri(Config.ServerUrl, "whitelist"), null);
+                using var response = await Config.Http.PostAsync(new Uri(Config.ServerUrl, "whitelist"), null);
                 response.EnsureSuccessStatusCode();
             }
             catch (Exception)
