@@ -104,9 +104,9 @@ namespace MelleTro
             animateSwitch = false;
             (settings.Windowed ? WindowedOption : FullscreenOption).IsChecked = true;
             (settings.GameFps == 120 ? Fps120Option : Fps60Option).IsChecked = true;
-            int option2 = settings.ShadowLevel - 2;
+            int shadowOption = settings.ShadowLevel - 2;
             for (int i = 0; i < shadowOptions.Length; i++)
-                shadowOptions[i].IsChecked = i == option2;
+                shadowOptions[i].IsChecked = i == shadowOption;
             ShowShadowThumb();
             animateSwitch = true;
 
