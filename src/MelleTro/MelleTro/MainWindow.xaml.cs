@@ -1,11 +1,16 @@
 using System;
 using System.ComponentModel;
-using System.Linq;
+using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
 
 namespace MelleTro
 {
@@ -64,7 +69,7 @@ namespace MelleTro
             ShowServerStatus();
         }
 
-        private System.Windows.Controls.RadioButton LanguageOption(UiLanguage language) => language switch
+        private RadioButton LanguageOption(UiLanguage language) => language switch
         {
             UiLanguage.English => EnglishOption,
             UiLanguage.Chinese => ChineseOption,
@@ -91,7 +96,7 @@ namespace MelleTro
             }
         }
 
-        private async System.Threading.Tasks.Task ShowPatcherInfoAsync()
+        private async Task ShowPatcherInfoAsync()
         {
             infoLoading = true;
             ShowServerStatus();
@@ -121,8 +126,8 @@ namespace MelleTro
 
             var big = infoLoading || state == ServerState.Maintenance;
             ServerStatusLabel.Visibility = big ? Visibility.Collapsed : Visibility.Visible;
-            System.Windows.Controls.Canvas.SetLeft(ServerStatusDot, big ? 770 : 871);
-            System.Windows.Controls.Canvas.SetLeft(ServerStatusValue, big ? 807 : 903);
+            Canvas.SetLeft(ServerStatusDot, big ? 770 : 871);
+            Canvas.SetLeft(ServerStatusValue, big ? 807 : 903);
 
             LocalizedText text;
             string dot;
@@ -142,10 +147,10 @@ namespace MelleTro
                 };
             }
 
-            ServerStatusDot.Source = new System.Windows.Media.Imaging.BitmapImage(
+            ServerStatusDot.Source = new BitmapImage(
                 new Uri("pack://application:,,,/Assets/Skin/" + dot));
             ServerStatusText.Text = text.ToString();
-            ServerStatusText.Foreground = (System.Windows.Media.Brush)FindResource(brush);
+            ServerStatusText.Foreground = (Brush)FindResource(brush);
         }
 
         private void ShowEvent()
@@ -164,7 +169,7 @@ namespace MelleTro
             EventStart.Visibility = next == null ? Visibility.Collapsed : Visibility.Visible;
         }
 
-        private async System.Threading.Tasks.Task RunPatchAsync()
+        private async Task RunPatchAsync()
         {
             var gameDir = Config.GameDir;
 
@@ -199,7 +204,7 @@ namespace MelleTro
                                                doneBytes: 0, totalBytes: 0, bytesPerSecond: 0, fileDoneBytes: 0, fileTotalBytes: 0));
                 var log = new Progress<string>(Log);
                 var progress = new Progress<PatchProgress>(ShowProgress);
-                var result = await System.Threading.Tasks.Task.Run(() => Patcher.Run(gameDir, log, progress));
+                var result = await Task.Run(() => Patcher.Run(gameDir, log, progress));
 
                 ShowResult(result);
                 if (result.PatchlistError == null)
@@ -324,7 +329,7 @@ namespace MelleTro
         private void ShowStatus()
         {
             StatusText.Text = statusText();
-            StatusText.Style = (System.Windows.Style)FindResource(statusKind switch
+            StatusText.Style = (Style)FindResource(statusKind switch
             {
                 StatusKind.Done => "StatusDoneText",
                 StatusKind.Error => "StatusErrorText",
@@ -364,16 +369,16 @@ namespace MelleTro
             TotalPercent.Text = Texts.TotalProgress.Format(Math.Floor(shownPercent));
         }
 
-        private static void MoveBar(System.Windows.Controls.ProgressBar bar, double from, double to)
+        private static void MoveBar(ProgressBar bar, double from, double to)
         {
             if (to < from)
             {
-                bar.BeginAnimation(System.Windows.Controls.Primitives.RangeBase.ValueProperty, null);
+                bar.BeginAnimation(RangeBase.ValueProperty, null);
                 bar.Value = to;
             }
             else if (to > from)
             {
-                bar.BeginAnimation(System.Windows.Controls.Primitives.RangeBase.ValueProperty, new DoubleAnimation
+                bar.BeginAnimation(RangeBase.ValueProperty, new DoubleAnimation
                 {
                     To = to,
                     Duration = ProgressAnimationDuration,
@@ -384,7 +389,6 @@ namespace MelleTro
 
         private void PlayButton_Click(object sender, RoutedEventArgs e)
         {
-            var retryOffered = statusOffersRetry;
             try
             {
                 GameLauncher.Launch(Config.GameDir);
@@ -392,15 +396,15 @@ namespace MelleTro
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                SetStatus(Texts.LaunchCancelled, StatusKind.Info, retryOffered);
+                SetStatus(Texts.LaunchCancelled, StatusKind.Info, statusOffersRetry);
             }
-            catch (System.IO.FileNotFoundException)
+            catch (FileNotFoundException)
             {
                 SetStatus(() => Texts.LaunchExeMissing.Format("Syvero.exe"), StatusKind.Error, offerRetry: true);
             }
             catch (Exception ex)
             {
-                SetStatus(Texts.LaunchFailed, StatusKind.Error, retryOffered);
+                SetStatus(Texts.LaunchFailed, StatusKind.Error, statusOffersRetry);
                 Log("CHYBA: " + ErrorText.Describe(ex));
             }
         }
